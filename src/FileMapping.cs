@@ -213,7 +213,7 @@ namespace tangooboera_
 			}
 			byte[] data = new byte[length];
 			if ( length > 0 )
-				CopyMemory(data, (IntPtr)(pmap.ToInt32() + viewpointer), length);
+				CopyMemory(data, (IntPtr)(pmap.ToInt64() + viewpointer), length);
 			MovePointer(start+count, 0);
 
 			return data;
@@ -230,7 +230,7 @@ namespace tangooboera_
 			MovePointer(currentpoint, 1);
 			if ( pmap == IntPtr.Zero )
 				throw new EndOfStreamException();
-			CopyMemory(out data, (IntPtr)(pmap.ToInt32() + viewpointer), 1);
+			CopyMemory(out data, (IntPtr)(pmap.ToInt64() + viewpointer), 1);
 			MovePointer(currentpoint+1, 0);
 
 			return data;

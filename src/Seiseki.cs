@@ -115,6 +115,7 @@ namespace tangooboera_
 			this.ShowInTaskbar = false;
 			this.Text = "総合成績";
 			this.TopMost = true;
+			this.Closing += new System.ComponentModel.CancelEventHandler(this.Seiseki_Closing);
 			this.ResumeLayout(false);
 		}
 		#endregion

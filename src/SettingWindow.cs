@@ -45,6 +45,8 @@ namespace tangooboera_
 
 			tcontrol.ArrangeMode = swp.arrangeMode;
 			tcontrol.EE = swp.ee;
+			this.checkBox_cellorder_left_right.Checked = swp.arrangeMode == TableControl.ArrangeModeEnum.Horz;
+			this.checkBox2.Checked = swp.ee == TableControl.EnterEnum.Tate;
 			// If this changes the check state, CheckedChanged fires and copies it to trainWindow.
 			this.checkBox_pause.Checked = swp.removePause;
 			
@@ -277,14 +279,14 @@ namespace tangooboera_
 			// Checked means horizontal-first cell order, unchecked vertical-first.
 			this.tcontrol.ArrangeMode = 
 				this.checkBox_cellorder_left_right.Checked ? 
-				TableControl.ArrangeModeEnum.HorizontalArrange :
-				TableControl.ArrangeModeEnum.VerticalArrange;
+				TableControl.ArrangeModeEnum.Horz :
+				TableControl.ArrangeModeEnum.Vert;
 		}
 
 		private void checkBox2_CheckedChanged(object sender, System.EventArgs e)
 		{
 			System.Windows.Forms.Application.EnableVisualStyles();
-			tcontrol.EE = checkBox2.Checked? TableControl.EnterEnum.DownEnter : TableControl.EnterEnum.RightEnter;
+			tcontrol.EE = checkBox2.Checked? TableControl.EnterEnum.Tate : TableControl.EnterEnum.Yoko;
 		}
 
 		private void checkBox1_CheckedChanged(object sender, System.EventArgs e)

@@ -259,6 +259,16 @@ namespace tangooboera_.Database
 		}
 
 		#endregion メンバ変数宣言
+
+		public PDICReader(string filename)
+		{
+			this.filename = filename;
+			header = new Header(null);
+			header.stream = new FileStream(filename, FileMode.Open, FileAccess.Read);
+			ReadHeader();
+			ReadIndex();
+		}
+
 		#region プロパティ
 		public uint Words {
 			get { return header.num_words; }
