@@ -299,7 +299,8 @@ namespace tangooboera_
 			textBox_currentFont.Text = string.Format("{0}, {1}pt", 
 				fontDialog1.Font.FontFamily.Name,
 				fontDialog1.Font.Size);
-			tcontrol.TableFont = fontDialog1.Font;
+			// A copy, since Mono's FontDialog disposes its own font when another one is chosen.
+			tcontrol.TableFont = (System.Drawing.Font)fontDialog1.Font.Clone();
 		}
 		private void button_changefont_Click(object sender, System.EventArgs e)
 		{

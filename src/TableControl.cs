@@ -338,12 +338,14 @@ namespace tangooboera_
 		private void grid1_Layout(object sender, System.Windows.Forms.LayoutEventArgs e)
 		{
 			CreateCells();
-			ResetHeaderNumber();
+			ResumeContents();
 		}
 		
 		public void ClearAll()
 		{
+			current_page = 0;
 			pageDataList = new tangooboera_.Database.PageDataList( pagesize );
+			ih = null;	keyCurrent = "";
 			ResumeContents();
 		}
 
@@ -453,6 +455,7 @@ namespace tangooboera_
 				// The page is reset because the new list may have fewer pages than the old one.
 				current_page = 0;
 				pageDataList = tl.PageDataList;
+				ih = null;	keyCurrent = "";
 				ResumeContents();
 				//	repaint the grid control.
 			}

@@ -17,6 +17,7 @@ namespace tangooboera_
 		private System.Windows.Forms.MenuItem menuItem_save;
 		private System.Windows.Forms.MenuItem menuItem_separator;
 		private System.Windows.Forms.MenuItem menuItem_exit;
+		private System.Windows.Forms.MenuItem menuItem_tool;
 		private System.Windows.Forms.MenuItem menuItem_setting;
 		private System.Windows.Forms.MenuItem menuItem_seiseki;
 		private System.Windows.Forms.Panel panel1;
@@ -85,6 +86,7 @@ namespace tangooboera_
 			this.menuItem_save = new System.Windows.Forms.MenuItem();
 			this.menuItem_separator = new System.Windows.Forms.MenuItem();
 			this.menuItem_exit = new System.Windows.Forms.MenuItem();
+			this.menuItem_tool = new System.Windows.Forms.MenuItem();
 			this.menuItem_setting = new System.Windows.Forms.MenuItem();
 			this.menuItem_seiseki = new System.Windows.Forms.MenuItem();
 			this.panel1 = new System.Windows.Forms.Panel();
@@ -108,8 +110,7 @@ namespace tangooboera_
 			// 
 			this.mainMenu1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 				this.menuItem_file,
-				this.menuItem_setting,
-				this.menuItem_seiseki});
+				this.menuItem_tool});
 			// 
 			// menuItem_file
 			// 
@@ -151,15 +152,23 @@ namespace tangooboera_
 			this.menuItem_exit.Text = "終了(&X)";
 			this.menuItem_exit.Click += new System.EventHandler(this.menuItem_exit_Click);
 			// 
+			// menuItem_tool
+			// 
+			this.menuItem_tool.Index = 1;
+			this.menuItem_tool.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+				this.menuItem_setting,
+				this.menuItem_seiseki});
+			this.menuItem_tool.Text = "ツール(&T)";
+			// 
 			// menuItem_setting
 			// 
-			this.menuItem_setting.Index = 1;
+			this.menuItem_setting.Index = 0;
 			this.menuItem_setting.Text = "設定(&S)...";
 			this.menuItem_setting.Click += new System.EventHandler(this.menuItem_setting_Click);
 			// 
 			// menuItem_seiseki
 			// 
-			this.menuItem_seiseki.Index = 2;
+			this.menuItem_seiseki.Index = 1;
 			this.menuItem_seiseki.Text = "総合成績(&R)...";
 			this.menuItem_seiseki.Click += new System.EventHandler(this.menuItem_seiseki_Click);
 			// 
@@ -303,18 +312,19 @@ namespace tangooboera_
 		{
 			// SettingWindow applies the saved modes and font to the table's cells, which the
 			// table makes when it is laid out.
-			this.PerformLayout();
 			settingRecorder = new SettingRecorder(this.Font);
 			settingWindow = new SettingWindow(settingRecorder.LoadSettingWindowParams(), table, this);
-			UpdatePage();
+			// The page label follows every move and load, a load ending on the table's timer.
+			Application.Idle += new EventHandler(this.Application_Idle);
 		}
 
 		private void TrainWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
+			Application.Idle -= new EventHandler(this.Application_Idle);
 			settingRecorder.SaveSettingWindowParams(new SettingRecorder.SettingWindowParams(settingWindow, table));
 		}
 
-		void UpdatePage()
+		private void Application_Idle(object sender, System.EventArgs e)
 		{
 			this.label_page.Text = string.Format("{0} / {1} ページ", table.CurrentPage+1, table.Pages);
 		}
@@ -322,7 +332,6 @@ namespace tangooboera_
 		private void menuItem_new_Click(object sender, System.EventArgs e)
 		{
 			table.ClearAll();
-			UpdatePage();
 		}
 
 		private void menuItem_open_Click(object sender, System.EventArgs e)
@@ -360,13 +369,11 @@ namespace tangooboera_
 		private void button_prevpage_Click(object sender, System.EventArgs e)
 		{
 			table.MovePrevPage();
-			UpdatePage();
 		}
 
 		private void button_nextpage_Click(object sender, System.EventArgs e)
 		{
 			table.MoveNextPage();
-			UpdatePage();
 		}
 
 		void SetRetriever()
@@ -379,14 +386,12 @@ namespace tangooboera_
 		{
 			SetRetriever();
 			table.RetrieveNext();
-			UpdatePage();
 		}
 
 		private void button_searchprev_Click(object sender, System.EventArgs e)
 		{
 			SetRetriever();
 			table.RetrievePrev();
-			UpdatePage();
 		}
 	}
 }

@@ -55,16 +55,16 @@ namespace tangooboera_
 			// 
 			// label1
 			// 
-			this.label1.Location = new System.Drawing.Point(16, 16);
+			this.label1.Location = new System.Drawing.Point(16, 12);
 			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(232, 32);
+			this.label1.Size = new System.Drawing.Size(232, 24);
 			this.label1.TabIndex = 0;
 			this.label1.Text = "読み込み中です。";
 			// 
 			// button_stop
 			// 
 			this.button_stop.FlatStyle = System.Windows.Forms.FlatStyle.Standard;
-			this.button_stop.Location = new System.Drawing.Point(96, 56);
+			this.button_stop.Location = new System.Drawing.Point(96, 44);
 			this.button_stop.Name = "button_stop";
 			this.button_stop.Size = new System.Drawing.Size(72, 24);
 			this.button_stop.TabIndex = 1;
@@ -74,7 +74,7 @@ namespace tangooboera_
 			// WaitingProcessSplash
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 12);
-			this.ClientSize = new System.Drawing.Size(264, 96);
+			this.ClientSize = new System.Drawing.Size(264, 112);
 			this.ControlBox = false;
 			this.Controls.Add(this.button_stop);
 			this.Controls.Add(this.label1);
