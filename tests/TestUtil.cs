@@ -39,6 +39,47 @@ namespace tangooboera_.Tests
 
 		public static Encoding SJIS { get { return Encoding.GetEncoding(932); } }
 
+		/// <summary>
+		/// A table on a form of its own, shown and laid out; Key hands a key to its
+		/// ProcessDialogKey as the form does.
+		/// </summary>
+		public class KeyTable : TableControl
+		{
+			public Form Form = new Form();
+
+			public KeyTable()
+			{
+				this.Dock = DockStyle.Fill;
+				Form.ClientSize = new System.Drawing.Size(800, 500);
+				Form.Controls.Add(this);
+				Form.Show();
+				Pump(delegate { return Grid(this).RowsCount > 0; });
+			}
+
+			public bool Key(Keys keys)
+			{
+				return ProcessDialogKey(keys);
+			}
+		}
+
+		public static SourceGrid2.Grid Grid(TableControl table)
+		{
+			return (SourceGrid2.Grid)table.Controls[0];
+		}
+
+		public static bool Loading()
+		{
+			foreach (Form f in Application.OpenForms)
+				if (f is WaitingProcessSplash && f.Visible) return true;
+			return false;
+		}
+
+		public static void Load(TableControl table, string path, TableControl.Format format)
+		{
+			table.LoadData(path, format);
+			Assert.True(Pump(delegate { return !Loading(); }));
+		}
+
 		public delegate bool Condition();
 
 		/// <summary>
