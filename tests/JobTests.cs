@@ -254,6 +254,23 @@ namespace tangooboera_.Tests
 		}
 
 		[Fact]
+		public void TheSearchBoxSearchesABookOpenedAfterwardsAfresh()
+		{
+			if (File.Exists(TestUtil.SettingsFile)) File.Delete(TestUtil.SettingsFile);
+			TableControl table;
+			TrainWindow w = Start(out table);
+			TestUtil.Load(table, TwoPageOrz(), TableControl.Format.ORZ);
+			w.Controls.Find("textBox_search", true)[0].Text = "extra";
+			Button next = (Button)w.Controls.Find("button_searchnext", true)[0];
+			next.PerformClick();
+			Assert.Equal(1, table.CurrentPage);
+			TestUtil.Load(table, TestUtil.Write("other.csv", "a,1\r\nb,2\r\nc,3\r\nextra,4\r\n", TestUtil.SJIS), TableControl.Format.CSV);
+			next.PerformClick();
+			Assert.Equal(Color.Black, TestUtil.Grid(table)[4, 1].VisualModel.BackColor);
+			w.Close();
+		}
+
+		[Fact]
 		public void TabWalksWordMeaningNextWordAndEnterStepsDown()
 		{
 			TestUtil.KeyTable table = new TestUtil.KeyTable();
