@@ -12,7 +12,7 @@ namespace SourceLibrary.Drawing
 namespace SourceGrid2
 {
 	[Flags]
-	public enum GridSpecialKeys { None = 0, Tab = 1, Default = Tab }
+	public enum GridSpecialKeys { Tab = 1, Default = Tab }
 
 	[Flags]
 	public enum ContextMenuStyle { None = 0, ClearSelection = 1, CopyPasteSelection = 2 }
