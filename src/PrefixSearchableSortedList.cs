@@ -76,8 +76,8 @@ namespace tangooboera_
 			{
 				get
 				{
-					if (index == -1) return string.Empty;
-					if (this.Value == tag) return string.Empty;
+					if (index == -1 || index >= list.Count) return string.Empty;
+					if (list.GetByIndex(index) == tag) return string.Empty;
 					return (string)list.GetKey(index);
 				}
 			}
@@ -132,6 +132,7 @@ namespace tangooboera_
 						index = tmp.index;
 						tmp.Next();
 					}
+					tmp.Dispose();
 				}
 				else
 				{
@@ -260,10 +261,12 @@ namespace tangooboera_
 		private void RemoveRecursive(int index)
 		{
 			RaiseAndRemove(index);
+			// The entry that followed the removed one now stands at index.
+			string next = index < list.Count ? (string)list.GetKey(index) : string.Empty;
 			index--;
 			// Placeholders just above the removed entry are dropped too, down to the nearest real
-			// word.
-			while (0 <= index && list.GetByIndex(index) is Tag)
+			// word or to a prefix that the following entry still needs.
+			while (0 <= index && list.GetByIndex(index) is Tag && !next.StartsWith((string)list.GetKey(index), StringComparison.Ordinal))
 			{
 				RaiseAndRemove(index);
 				index--;
@@ -276,6 +279,7 @@ namespace tangooboera_
 			if (val is Tag) return;
 			IndexHandleImpl ih = new IndexHandleImpl(this, list, tag, list.IndexOfKey(key), key);
 			this.RemoveAt(ih);
+			ih.Dispose();
 		}
 
 		public void RemoveAt(IndexHandle ih)
@@ -289,19 +293,20 @@ namespace tangooboera_
 				RemoveRecursive(ihi.index);
 				return;
 			}
+			string key = (string)list.GetKey(ihi.index);
 			string s = (string)list.GetKey(ihi.index + 1);
 			// If the next key is no longer than this one, it cannot extend this key.
-			if (ihi.key.Length >= s.Length) // クリアしてないから一番下といっても良い
+			if (key.Length >= s.Length) // クリアしてないから一番下といっても良い
 			{
 				RemoveRecursive(ihi.index);
 				return;
 			}
-			s = s.Substring(0, ihi.key.Length);
+			s = s.Substring(0, key.Length);
 			// A longer key still needs this prefix, so the entry is turned back into a
 			// placeholder.
-			if (s == ihi.key) // 目当てのキーを消そうとしたら、子供がいた
+			if (s == key) // 目当てのキーを消そうとしたら、子供がいた
 			{
-				list[ihi.key] = tag;
+				list[key] = tag;
 				return;
 			}
 			// 単語のリストから消そうとしたら、部分文字列を発見

@@ -38,17 +38,26 @@ namespace tangooboera_.Tests
 		}
 
 		[Fact]
-		public void RemoveKeepsThePrefixOfALongerKey()
+		public void RemoveKeepsThePrefixesThatOtherWordsNeed()
 		{
 			PrefixSearchableSortedList list = new PrefixSearchableSortedList();
+			list.Add("cab", 0);
 			list.Add("cat", 1);
 			list.Add("catalog", 2);
+			list.Add("cow", 3);
 			list.Remove("cat");
 			Assert.False(list.ContainsKey("cat"));
 			IndexHandle h = list.FirstIndexOfKey("cat");
 			Assert.True(h.Next());
 			Assert.Equal(2, h.Value);
-			list.Remove("catalog");
+			list.Remove("cab");
+			Assert.True(list.FirstIndexOfKey("ca").Next());
+
+			h = list.FirstIndexOfKey("c");
+			h.Next();
+			list.RemoveAt(h);
+			Assert.False(list.ContainsKey("catalog"));
+			list.Remove("cow");
 			Assert.False(list.FirstIndexOfKey("c").Next());
 		}
 
