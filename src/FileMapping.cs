@@ -102,10 +102,10 @@ namespace tangooboera_
 		[DllImport("kernel32.dll")]
 		private static extern bool UnmapViewOfFile(IntPtr lpBaseAddress);
 
-		[DllImport("kernel32.dll")]
+		[DllImport("kernel32.dll", EntryPoint="RtlMoveMemory")]
 		private static extern void CopyMemory([MarshalAs(UnmanagedType.LPArray)] byte[] dest, IntPtr src, uint length);
 
-		[DllImport("kernel32.dll")]
+		[DllImport("kernel32.dll", EntryPoint="RtlMoveMemory")]
 		private static extern void CopyMemory(out byte dest, IntPtr src, uint length);
 
 		private IntPtr hFile = IntPtr.Zero;
@@ -169,6 +169,8 @@ namespace tangooboera_
 		/// </summary>
 		public void Close ()
 		{
+			if ( this.pmap != IntPtr.Zero )
+				UnmapViewOfFile(this.pmap);
 			if ( this.hFMap != IntPtr.Zero )
 				CloseHandle(this.hFMap);
 			if ( this.hFile != IntPtr.Zero )
@@ -260,16 +262,16 @@ namespace tangooboera_
 		}
 
 		/// <summary>
-		/// Remaps when the requested range ends beyond the current view or when no view exists. The
-		/// range is first clipped to the file end. With a unitsize of 65536 and a point of 200000,
-		/// viewtop is 196608 and viewpointer is 3392.
+		/// Remaps when the requested range starts before or ends beyond the current view or when no
+		/// view exists. The range is first clipped to the file end. With a unitsize of 65536 and a
+		/// point of 200000, viewtop is 196608 and viewpointer is 3392.
 		/// </summary>
 		private void MovePointer (ulong point, ulong size_demand)
 		{
 			if ( point >= size ) size_demand = 0;
 			else if ( point + size_demand > size ) size_demand = size - point;
 
-			if ( point + size_demand > viewtop + viewsize || pmap == IntPtr.Zero )
+			if ( point + size_demand > viewtop + viewsize || point < viewtop || pmap == IntPtr.Zero )
 			{
 				viewtop = (point / unitsize)*unitsize;
 
@@ -285,7 +287,7 @@ namespace tangooboera_
 				// The old view is released before the new one is mapped, so at most one view is
 				// held.
 				if ( pmap != IntPtr.Zero ) UnmapViewOfFile(this.pmap);
-				this.pmap = MapViewOfFile(hFMap, FileMapping.FileMapMode.READ, (uint)(this.viewtop >> 32), (uint)(this.viewtop % 0xffffffff), (uint)viewsize);
+				this.pmap = MapViewOfFile(hFMap, FileMapping.FileMapMode.READ, (uint)(this.viewtop >> 32), (uint)(this.viewtop & 0xffffffff), (uint)viewsize);
 			}
 			currentpoint = point;
 			viewpointer = (int)(currentpoint - viewtop);

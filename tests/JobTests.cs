@@ -109,7 +109,7 @@ namespace tangooboera_.Tests
 		{
 			string path = Path.Combine(TestUtil.Dir, "dict.dic");
 			PdicWriter.Write(path, 4, "Shift-JIS", new string[] { "apple", "apply", "さくら" },
-				new string[] { "りんご", "適用する", "桜" }, new byte[] { 0x80, 0xa0, 0xa1 }, 2);
+				new string[] { "りんご", "適用する", "桜" }, new byte[] { 0x80, 0xa0, 0xa1 }, 2, false);
 			return path;
 		}
 
@@ -157,7 +157,7 @@ namespace tangooboera_.Tests
 			string[] keys = new string[n], translations = new string[n];
 			for (int i = 0; i < n; i++) { keys[i] = "w" + i.ToString("D6"); translations[i] = "訳" + i; }
 			string path = Path.Combine(TestUtil.Dir, "long.dic");
-			PdicWriter.Write(path, 4, "Shift-JIS", keys, translations, new byte[n], 30);
+			PdicWriter.Write(path, 4, "Shift-JIS", keys, translations, new byte[n], 30, false);
 			TestUtil.KeyTable table = new TestUtil.KeyTable();
 			TestUtil.Load(table, TwoPageOrz(), TableControl.Format.ORZ);
 

@@ -48,23 +48,25 @@ namespace tangooboera_.Tests
 		[Fact]
 		public void CsvTakesQuotedFieldsWithCommasAndSkipsEmptyLines()
 		{
-			string path = TestUtil.Write("quoted.csv", "\"a, b\",\"c,d\",e\r\n\r\nplain,訳\r\n", TestUtil.SJIS);
+			string path = TestUtil.Write("quoted.csv", "\"a, b\",\"c,d\",e\r\n\r\nplain,訳\r\n\"say \"\"hi\"\"\",x\r\n", TestUtil.SJIS);
 			PageDataList list = Parser.LoadFromCSV(path, 50);
 			Assert.Equal("a, b", list[0][0].Word);
 			Assert.Equal("c,d", list[0][0].Answer);
 			Assert.Equal("", list[0][1].Word);
 			Assert.Equal("訳", list[0][2].Answer);
-			Assert.Equal(2, Parser.CountWords);
+			Assert.Equal("say \"hi\"", list[0][3].Word);
+			Assert.Equal(3, Parser.CountWords);
 		}
 
 		[Fact]
-		public void OneLineTextTakesTheTranslationUpToASecondSlash()
+		public void OneLineTextTakesTheTranslationUpToASecondSlashAndSkipsABlankLine()
 		{
-			string path = TestUtil.Write("one.txt", "go /// 行く / 進む\r\nrun /// 走る\r\n", TestUtil.SJIS);
+			string path = TestUtil.Write("one.txt", "go /// 行く / 進む\r\n\r\nrun /// 走る\r\n", TestUtil.SJIS);
 			PageDataList list = Parser.ImportFromPDICOneLine(path, 50);
 			Assert.Equal("go", list[0][0].Word);
 			Assert.Equal("行く", list[0][0].Answer);
-			Assert.Equal("走る", list[0][1].Answer);
+			Assert.Equal("", list[0][1].Word);
+			Assert.Equal("走る", list[0][2].Answer);
 		}
 
 		[Fact]
@@ -72,6 +74,7 @@ namespace tangooboera_.Tests
 		{
 			string orz = Path.Combine(TestUtil.Dir, "last.orz"), csv = Path.Combine(TestUtil.Dir, "last.csv");
 			PageDataList list = new PageDataList(3, 3);
+			Assert.True(Parser.SaveAsCSV(csv, list, 3));
 			Assert.True(Parser.SaveAsORZ(orz, list, 3));
 			Assert.Equal(new string[] { "0" }, File.ReadAllLines(orz));
 

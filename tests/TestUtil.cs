@@ -102,14 +102,18 @@ namespace tangooboera_.Tests
 	/// <summary>
 	/// Writes small PDIC dictionaries in the layout PDICReader reads: a 256-byte header, one
 	/// index of block numbers and first keywords, then blocks of records whose keywords share
-	/// a prefix with the one before in the same block.
+	/// a prefix with the one before in the same block. A big-endian one is a version 5 that
+	/// starts with FE FF.
 	/// </summary>
 	public class PdicWriter
 	{
 		public const int BlockSize = 1024;
 
-		public static void Write(string path, int version, string encoding, string[] keys, string[] translations, byte[] attributes, int perBlock)
+		static bool big;
+
+		public static void Write(string path, int version, string encoding, string[] keys, string[] translations, byte[] attributes, int perBlock, bool bigEndian)
 		{
+			big = bigEndian;
 			bool utf16 = encoding == "UTF-16";
 			int charSize = utf16 ? 2 : 1;
 			MemoryStream index = new MemoryStream();
@@ -150,6 +154,8 @@ namespace tangooboera_.Tests
 			index.SetLength(indexBlocks * BlockSize);
 
 			byte[] header = new byte[256];
+			if (big) header[0] = 0xFE;
+			if (big) header[1] = 0xFF;
 			header[141] = (byte)version;
 			Put(header, 146, BlockSize, 2);
 			Put(header, 148, indexBlocks, 2);
@@ -178,7 +184,7 @@ namespace tangooboera_.Tests
 
 		static void Put(byte[] buf, int offset, int value, int size)
 		{
-			for (int i = 0; i < size; i++) buf[offset + i] = (byte)(value >> (8 * i));
+			for (int i = 0; i < size; i++) buf[offset + (big ? size - 1 - i : i)] = (byte)(value >> (8 * i));
 		}
 
 		static void WriteUInt(Stream s, int value, int size)

@@ -169,7 +169,7 @@ namespace tangooboera_.Database
 					buf[0] = readdata[0];
 					buf[1] = readdata[1];
 				}
-				uint len = Byte2UInt(buf[0], buf[1], buf[2], buf[3], header.endian);
+				uint len = Byte2UInt(buf[0], buf[1], header.endian);
 
 				int length = stream.ReadByte();
 				if (header.encodeType == EncodeTypeEnum.Unicode)
@@ -443,10 +443,8 @@ namespace tangooboera_.Database
 				buf4[0] = buf4[1] = buf4[2] = buf4[3] = 0;
 				header.stream.Read(buf4, 0, (int)header.bits / 8);
 
-				id = (uint)buf4[3] * (1<<24)
-					+ (uint)buf4[2] * (1<<16)
-					+ (uint)buf4[1] * (1<<8)
-					+ buf4[0];
+				id = header.bits == 16 ? Byte2UInt(buf4[0], buf4[1], header.endian)
+					: Byte2UInt(buf4[0], buf4[1], buf4[2], buf4[3], header.endian);
 
 				if (id == 0) {
 					empty_counter++;

@@ -50,7 +50,7 @@ namespace tangooboera_.Database
             words_toread = -1;
             int i, n;
 			string[] tags;
-            StreamReader sr;
+            StreamReader sr = null;
             PageData pd = null; 
             bool eof = false;
 
@@ -85,6 +85,7 @@ namespace tangooboera_.Database
 
 						if ( tags.Length >= 2 )
 						{
+							count_words++;
 							word = tags[0];
 							answer = tags[1];
 							if ( tags.Length == 2 )
@@ -103,7 +104,6 @@ namespace tangooboera_.Database
 						break;
 					pagedatalist.Add (pd);
 					pd = null;
-					count_words++;
 				}
 				if ( pd != null && pd.Count > 0 )
 					pagedatalist.Add (pd);
@@ -111,6 +111,7 @@ namespace tangooboera_.Database
 			}
 			catch
 			{
+				if ( sr != null ) sr.Close();
 				return null;
 			}
         
@@ -163,12 +164,13 @@ namespace tangooboera_.Database
 		}
 
         /// <summary>
-        /// Group 1 holds a quoted field's content and group 2 an unquoted field.
+        /// Group 1 holds a quoted field's content, whose doubled quotes stand for one, and group 2
+        /// an unquoted field.
         /// </summary>
         private static string m2string (Match m)
         {
             if ( m.Groups[1].Value != "" )
-                return m.Groups[1].Value;
+                return m.Groups[1].Value.Replace("\"\"", "\"");
             else
                 return m.Groups[2].Value;
         }
@@ -248,14 +250,14 @@ namespace tangooboera_.Database
         /// </summary>
         public static bool SaveAsCSV (string filename, PageDataList pageDataList, int pagesize)
         {
-            StreamWriter sw;
+            StreamWriter sw = null;
 			try
 			{
 				//一応明確化する
 				sw = new StreamWriter(filename, false, Encoding.UTF8);
 
 				int page = pageDataList.LastPageWritten;
-				int word = pageDataList[page].LastCountWritten;
+				int word = page >= 0 ? pageDataList[page].LastCountWritten : 0;
 				if ( page == -1 )
 				{
 					//何一つ書き込まれていない
@@ -281,6 +283,7 @@ namespace tangooboera_.Database
 			}
 			catch
 			{
+				if ( sw != null ) sw.Close();
 				return false;
 			}
         
@@ -306,7 +309,10 @@ namespace tangooboera_.Database
             foreach ( PDICReader.WordEntity word in reader )
             {
 				if ( stopprocess )
+				{
+					reader.Dispose();
 					return null;
+				}
 				
 				count_words++;
 				
@@ -365,6 +371,9 @@ namespace tangooboera_.Database
                         }
                         
                         int word_end = line.IndexOf(" /// ");
+                        // A line without the separator, a blank one among them, leaves its slot empty.
+                        if ( word_end == -1 )
+                            continue;
                         // 5 is the length of " /// ".
                         int trans_end = line.IndexOf(" / ", word_end+5);
 

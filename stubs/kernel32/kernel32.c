@@ -99,7 +99,7 @@ int CloseHandle(intptr_t handle)
 	return close((int)handle) == 0;
 }
 
-void CopyMemory(void *dest, const void *src, uint32_t length)
+void RtlMoveMemory(void *dest, const void *src, uint32_t length)
 {
-	memcpy(dest, src, length);
+	memmove(dest, src, length);
 }
