@@ -91,7 +91,7 @@ namespace tangooboera_
 			// LoadSettingWindowParams reads.
 			return string.Format("{0},{1},{2},{3},{4},{5}",
 				font.FontFamily.Name,
-				font.Size,
+				font.Size.ToString(System.Globalization.CultureInfo.InvariantCulture),
 				font.Bold,
 				font.Italic,
 				font.Strikeout,
@@ -196,9 +196,9 @@ namespace tangooboera_
 					}
 					if ( 1 < ss.Length )
 					{
-						// Size is written and parsed with the current culture, so a file saved as
-						// "12,5" under a comma-decimal culture gets split into extra fields.
-						fontSize = float.Parse(ss[1]) ;
+						// Size is written and parsed in the invariant culture, so a comma-decimal
+						// culture does not split it into extra fields.
+						fontSize = float.Parse(ss[1], System.Globalization.CultureInfo.InvariantCulture) ;
 					}
 					if ( 0 < ss.Length )
 					{

@@ -353,8 +353,8 @@ namespace tangooboera_
 		{
 			// Events are muted while page data is written into cells, so OnValueChanged does not
 			// feed those values back into the page.
-			ccb.CallEvent = false;
 			if( this.CurrentPage>=pageDataList.Count ) return;
+			ccb.CallEvent = false;
 			tangooboera_.Database.PageData pd = pageDataList[CurrentPage];
 			int i,j,n=0;
 
@@ -455,6 +455,9 @@ namespace tangooboera_
 				// The page is reset because the new list may have fewer pages than the old one.
 				current_page = 0;
 				pageDataList = tl.PageDataList;
+				// An empty book gets the one empty page that a new table has.
+				if( pageDataList.Count==0 )
+					pageDataList.Add( new tangooboera_.Database.PageData( PageSize ) );
 				ih = null;	keyCurrent = "";
 				ResumeContents();
 				//	repaint the grid control.

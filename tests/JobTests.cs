@@ -102,6 +102,12 @@ namespace tangooboera_.Tests
 			Assert.Equal("猫と犬", grid[1, 3].Value);
 			Assert.Equal("bird", grid[1, 6].Value);
 			Assert.Equal("鳥", grid[1, 7].Value);
+
+			TestUtil.Load(table, TestUtil.Write("empty.csv", "", TestUtil.SJIS), TableControl.Format.CSV);
+			Assert.Equal(1, table.Pages);
+			Assert.Equal("", grid[1, 2].Value);
+			grid[1, 2].Value = "new";
+			Assert.Equal("new", table.CurrentPageData.Keywords[0]);
 			table.Form.Dispose();
 		}
 
