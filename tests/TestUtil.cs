@@ -154,8 +154,7 @@ namespace tangooboera_.Tests
 			index.SetLength(indexBlocks * BlockSize);
 
 			byte[] header = new byte[256];
-			if (big) header[0] = 0xFE;
-			if (big) header[1] = 0xFF;
+			if (big) Put(header, 0, 0xFEFF, 2);
 			header[141] = (byte)version;
 			Put(header, 146, BlockSize, 2);
 			Put(header, 148, indexBlocks, 2);
