@@ -41,7 +41,7 @@ namespace tangooboera_
 		private int width_answer = 165;
 		private int width_history = 40;
 
-		private int height_cells = 15;
+		private int height_cells = HEIGHT_CELLS;
 
 		private int history_length = 3;
 
@@ -796,9 +796,6 @@ namespace tangooboera_
 			switch (keyData)
 			{	case Keys.Enter:		//	押されたのがEnterキーなら・・・。
 				case (Keys.Shift | Keys.Enter):
-					ICell	cFocusCell	= grid1.FocusCell;
-					int		row			= cFocusCell.Row;
-					int		column		= cFocusCell.Column;
 					bool increment = ((keyData & Keys.Shift) != Keys.Shift);
 
 					switch( enter_arrange_mode ) {
@@ -810,7 +807,6 @@ namespace tangooboera_
 							MoveCursor(false, increment);
 							return true;
 					}
-					break;
 			}
 			return	base.ProcessDialogKey (keyData);
 		}
