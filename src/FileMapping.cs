@@ -141,7 +141,7 @@ namespace tangooboera_
 			uint sizeLow = GetFileSize (this.hFile, out sizeHigh);
 			// Joins the 32-bit halves: a high part of 1 and a low part of 16 give 0x100000010
 			// bytes.
-			this.size = sizeLow + ((ulong)sizeHigh) * ((ulong)0x100000000);
+			this.size = sizeLow + ((ulong)sizeHigh) * 0x100000000;
 
 
 			//バッファobjectを作る
@@ -203,14 +203,14 @@ namespace tangooboera_
 		{
 			ulong start = currentpoint;
 			ulong remain = start < size ? size - start : 0;
-			uint length = (ulong)count > remain ? (uint)remain : count;
+			uint length = count > remain ? (uint)remain : count;
 			if ( length > 0 )
 			{
 				MovePointer(start, length);
 				ulong inview = viewtop + viewsize - currentpoint;
 				if ( pmap == IntPtr.Zero )
 					length = 0;
-				else if ( (ulong)length > inview )
+				else if ( length > inview )
 					length = (uint)inview;
 			}
 			byte[] data = new byte[length];

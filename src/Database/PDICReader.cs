@@ -121,8 +121,8 @@ namespace tangooboera_.Database
 				ArrayList ret = new ArrayList();
 				if (header.encodeType == EncodeTypeEnum.Unicode) {
 					do {
-						byte b1 = (byte)stream.ReadByte();
-						byte b2 = (byte)stream.ReadByte();
+						byte b1 = stream.ReadByte();
+						byte b2 = stream.ReadByte();
 						if (b1 == 0 && b2 == 0)
 							break;
 						ret.Add(b1);
@@ -130,7 +130,7 @@ namespace tangooboera_.Database
 					} while (stream.Position != next_position);
 				} else {
 					do {
-						byte b = (byte)stream.ReadByte();
+						byte b = stream.ReadByte();
 						if (b == 0)
 							break;
 						ret.Add(b);
@@ -534,8 +534,8 @@ namespace tangooboera_.Database
 
 				for (d = start_in; d < start_in + count_in; )
 				{
-					byte c0, c1, c2;
-					c0 = c1 = c2 = 0;
+					byte c1, c2;
+					c1 = c2 = 0;
 					byte b = array_in[d];
 					if (d < start_in + count_in - 1)
 					{
@@ -577,7 +577,6 @@ namespace tangooboera_.Database
 					d += dist;
 				}
 
-				ArrayList byte_out = new ArrayList();
 				for (d = 0; d < array_out.Length && d < tmp.Count; d++)
 				{
 					byte[] s = new byte[2];
