@@ -14,7 +14,7 @@ namespace tangooboera_
 		private System.Windows.Forms.TextBox textBox_timelimit;
 		private System.Windows.Forms.TrackBar trackBar_timelimit;
 		private System.Windows.Forms.CheckBox checkBox_cellorder_left_right;
-		private System.Windows.Forms.CheckBox checkBox2;
+		private System.Windows.Forms.CheckBox checkBox_enter_down;
 		private TableControl tcontrol;
 		private System.Windows.Forms.FontDialog fontDialog1;
 		private System.Windows.Forms.Button button_changefont;
@@ -46,7 +46,7 @@ namespace tangooboera_
 			tcontrol.ArrangeMode = swp.arrangeMode;
 			tcontrol.EE = swp.ee;
 			this.checkBox_cellorder_left_right.Checked = swp.arrangeMode == TableControl.ArrangeModeEnum.Horz;
-			this.checkBox2.Checked = swp.ee == TableControl.EnterEnum.Tate;
+			this.checkBox_enter_down.Checked = swp.ee == TableControl.EnterEnum.Tate;
 			// If this changes the check state, CheckedChanged fires and copies it to trainWindow.
 			this.checkBox_pause.Checked = swp.removePause;
 			
@@ -98,7 +98,7 @@ namespace tangooboera_
 			this.button_apply = new System.Windows.Forms.Button();
 			this.checkBox_cellorder_left_right = new System.Windows.Forms.CheckBox();
 			this.checkBox_pause = new System.Windows.Forms.CheckBox();
-			this.checkBox2 = new System.Windows.Forms.CheckBox();
+			this.checkBox_enter_down = new System.Windows.Forms.CheckBox();
 			this.fontDialog1 = new System.Windows.Forms.FontDialog();
 			this.button_changefont = new System.Windows.Forms.Button();
 			this.textBox_currentFont = new System.Windows.Forms.TextBox();
@@ -115,7 +115,7 @@ namespace tangooboera_
 			this.trackBar_timelimit.Size = new System.Drawing.Size(136, 45);
 			this.trackBar_timelimit.TabIndex = 0;
 			this.trackBar_timelimit.Value = 3;
-			this.trackBar_timelimit.Scroll += new System.EventHandler(this.trackBar1_Scroll);
+			this.trackBar_timelimit.Scroll += new System.EventHandler(this.trackBar_timelimit_Scroll);
 			// 
 			// label1
 			// 
@@ -163,17 +163,17 @@ namespace tangooboera_
 			this.checkBox_pause.Size = new System.Drawing.Size(136, 15);
 			this.checkBox_pause.TabIndex = 5;
 			this.checkBox_pause.Text = "ポーズ機能オフ";
-			this.checkBox_pause.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
+			this.checkBox_pause.CheckedChanged += new System.EventHandler(this.checkBox_pause_CheckedChanged);
 			// 
-			// checkBox2
+			// checkBox_enter_down
 			// 
-			this.checkBox2.FlatStyle = System.Windows.Forms.FlatStyle.Standard;
-			this.checkBox2.Location = new System.Drawing.Point(25, 150);
-			this.checkBox2.Name = "checkBox2";
-			this.checkBox2.Size = new System.Drawing.Size(128, 15);
-			this.checkBox2.TabIndex = 6;
-			this.checkBox2.Text = "Enterを縦に動かす";
-			this.checkBox2.CheckedChanged += new System.EventHandler(this.checkBox2_CheckedChanged);
+			this.checkBox_enter_down.FlatStyle = System.Windows.Forms.FlatStyle.Standard;
+			this.checkBox_enter_down.Location = new System.Drawing.Point(25, 150);
+			this.checkBox_enter_down.Name = "checkBox_enter_down";
+			this.checkBox_enter_down.Size = new System.Drawing.Size(128, 15);
+			this.checkBox_enter_down.TabIndex = 6;
+			this.checkBox_enter_down.Text = "Enterを縦に動かす";
+			this.checkBox_enter_down.CheckedChanged += new System.EventHandler(this.checkBox_enter_down_CheckedChanged);
 			// 
 			// button_changefont
 			// 
@@ -201,7 +201,7 @@ namespace tangooboera_
 			this.ControlBox = false;
 			this.Controls.Add(this.textBox_currentFont);
 			this.Controls.Add(this.button_changefont);
-			this.Controls.Add(this.checkBox2);
+			this.Controls.Add(this.checkBox_enter_down);
 			this.Controls.Add(this.checkBox_pause);
 			this.Controls.Add(this.checkBox_cellorder_left_right);
 			this.Controls.Add(this.button_apply);
@@ -249,7 +249,7 @@ namespace tangooboera_
 				return this.checkBox_cellorder_left_right.Checked;			
 			}
 		}
-		private void trackBar1_Scroll(object sender, System.EventArgs e)
+		private void trackBar_timelimit_Scroll(object sender, System.EventArgs e)
 		{
 			System.Windows.Forms.Application.EnableVisualStyles();
 			ChangeTimeLimit();
@@ -283,13 +283,13 @@ namespace tangooboera_
 				TableControl.ArrangeModeEnum.Vert;
 		}
 
-		private void checkBox2_CheckedChanged(object sender, System.EventArgs e)
+		private void checkBox_enter_down_CheckedChanged(object sender, System.EventArgs e)
 		{
 			System.Windows.Forms.Application.EnableVisualStyles();
-			tcontrol.EE = checkBox2.Checked? TableControl.EnterEnum.Tate : TableControl.EnterEnum.Yoko;
+			tcontrol.EE = checkBox_enter_down.Checked? TableControl.EnterEnum.Tate : TableControl.EnterEnum.Yoko;
 		}
 
-		private void checkBox1_CheckedChanged(object sender, System.EventArgs e)
+		private void checkBox_pause_CheckedChanged(object sender, System.EventArgs e)
 		{
 			this.trainWindow.RemovePause = this.checkBox_pause.Checked;
 		}

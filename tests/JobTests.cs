@@ -320,7 +320,7 @@ namespace tangooboera_.Tests
 			SettingWindow sw = OpenSettings(w);
 			Assert.Equal("4秒", sw.Controls["textBox_timelimit"].Text);
 			((CheckBox)sw.Controls["checkBox_cellorder_left_right"]).Checked = true;
-			((CheckBox)sw.Controls["checkBox2"]).Checked = false;
+			((CheckBox)sw.Controls["checkBox_enter_down"]).Checked = false;
 			((CheckBox)sw.Controls["checkBox_pause"]).Checked = true;
 			Assert.Equal(TableControl.ArrangeModeEnum.Horz, table.ArrangeMode);
 			Assert.Equal(2, TestUtil.Grid(table)[1, 5].Value);
