@@ -12,14 +12,14 @@ namespace tangooboera_
 	/// </summary>
 	public class Seiseki : System.Windows.Forms.Form
 	{
-		private System.Windows.Forms.TextBox textBox1;
-		private System.Windows.Forms.Button button1;
-		private System.Windows.Forms.Button button2;
+		private System.Windows.Forms.TextBox textBox_seiseki;
+		private System.Windows.Forms.Button button_close;
+		private System.Windows.Forms.Button button_copy;
 		/// <summary>
 		/// 必要なデザイナ変数です。
 		/// </summary>
 		private System.ComponentModel.Container components = null;
-		private System.Windows.Forms.Button button3;
+		private System.Windows.Forms.Button button_save;
 
 		private System.Windows.Forms.SaveFileDialog sfd = new SaveFileDialog(); 
 
@@ -53,62 +53,62 @@ namespace tangooboera_
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.textBox1 = new System.Windows.Forms.TextBox();
-			this.button1 = new System.Windows.Forms.Button();
-			this.button2 = new System.Windows.Forms.Button();
-			this.button3 = new System.Windows.Forms.Button();
+			this.textBox_seiseki = new System.Windows.Forms.TextBox();
+			this.button_close = new System.Windows.Forms.Button();
+			this.button_copy = new System.Windows.Forms.Button();
+			this.button_save = new System.Windows.Forms.Button();
 			this.SuspendLayout();
 			// 
-			// textBox1
+			// textBox_seiseki
 			// 
-			this.textBox1.Cursor = System.Windows.Forms.Cursors.Default;
-			this.textBox1.Location = new System.Drawing.Point(8, 8);
-			this.textBox1.Multiline = true;
-			this.textBox1.Name = "textBox1";
-			this.textBox1.ReadOnly = true;
-			this.textBox1.Size = new System.Drawing.Size(440, 392);
-			this.textBox1.TabIndex = 1;
-			this.textBox1.Text = "実装中です。";
+			this.textBox_seiseki.Cursor = System.Windows.Forms.Cursors.Default;
+			this.textBox_seiseki.Location = new System.Drawing.Point(8, 8);
+			this.textBox_seiseki.Multiline = true;
+			this.textBox_seiseki.Name = "textBox_seiseki";
+			this.textBox_seiseki.ReadOnly = true;
+			this.textBox_seiseki.Size = new System.Drawing.Size(440, 392);
+			this.textBox_seiseki.TabIndex = 1;
+			this.textBox_seiseki.Text = "実装中です。";
 			// 
-			// button1
+			// button_close
 			// 
-			this.button1.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-			this.button1.FlatStyle = System.Windows.Forms.FlatStyle.Standard;
-			this.button1.Location = new System.Drawing.Point(360, 408);
-			this.button1.Name = "button1";
-			this.button1.TabIndex = 2;
-			this.button1.Text = "閉じる";
-			this.button1.Click += new System.EventHandler(this.button1_Click);
+			this.button_close.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+			this.button_close.FlatStyle = System.Windows.Forms.FlatStyle.Standard;
+			this.button_close.Location = new System.Drawing.Point(360, 408);
+			this.button_close.Name = "button_close";
+			this.button_close.TabIndex = 2;
+			this.button_close.Text = "閉じる";
+			this.button_close.Click += new System.EventHandler(this.button_close_Click);
 			// 
-			// button2
+			// button_copy
 			// 
-			this.button2.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-			this.button2.FlatStyle = System.Windows.Forms.FlatStyle.Standard;
-			this.button2.Location = new System.Drawing.Point(272, 408);
-			this.button2.Name = "button2";
-			this.button2.TabIndex = 3;
-			this.button2.Text = "内容をコピー";
-			this.button2.Click += new System.EventHandler(this.button2_Click);
+			this.button_copy.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+			this.button_copy.FlatStyle = System.Windows.Forms.FlatStyle.Standard;
+			this.button_copy.Location = new System.Drawing.Point(272, 408);
+			this.button_copy.Name = "button_copy";
+			this.button_copy.TabIndex = 3;
+			this.button_copy.Text = "内容をコピー";
+			this.button_copy.Click += new System.EventHandler(this.button_copy_Click);
 			// 
-			// button3
+			// button_save
 			// 
-			this.button3.CausesValidation = false;
-			this.button3.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-			this.button3.FlatStyle = System.Windows.Forms.FlatStyle.Standard;
-			this.button3.Location = new System.Drawing.Point(184, 408);
-			this.button3.Name = "button3";
-			this.button3.TabIndex = 4;
-			this.button3.Text = "テキスト出力";
-			this.button3.Click += new System.EventHandler(this.button3_Click);
+			this.button_save.CausesValidation = false;
+			this.button_save.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+			this.button_save.FlatStyle = System.Windows.Forms.FlatStyle.Standard;
+			this.button_save.Location = new System.Drawing.Point(184, 408);
+			this.button_save.Name = "button_save";
+			this.button_save.TabIndex = 4;
+			this.button_save.Text = "テキスト出力";
+			this.button_save.Click += new System.EventHandler(this.button_save_Click);
 			// 
 			// Seiseki
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 12);
 			this.ClientSize = new System.Drawing.Size(456, 438);
-			this.Controls.Add(this.button3);
-			this.Controls.Add(this.button2);
-			this.Controls.Add(this.button1);
-			this.Controls.Add(this.textBox1);
+			this.Controls.Add(this.button_save);
+			this.Controls.Add(this.button_copy);
+			this.Controls.Add(this.button_close);
+			this.Controls.Add(this.textBox_seiseki);
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
 			this.Name = "Seiseki";
@@ -120,7 +120,7 @@ namespace tangooboera_
 		}
 		#endregion
 
-		private void button1_Click(object sender, System.EventArgs e)
+		private void button_close_Click(object sender, System.EventArgs e)
 		{
 			this.Close();
 		}
@@ -131,14 +131,14 @@ namespace tangooboera_
 			this.Hide();
 		}
 
-		private void button2_Click(object sender, System.EventArgs e)
+		private void button_copy_Click(object sender, System.EventArgs e)
 		{
 			// Passing true keeps the copied text on the clipboard after the program exits.
-			Clipboard.SetDataObject(this.textBox1.Text, true);
+			Clipboard.SetDataObject(this.textBox_seiseki.Text, true);
 			MessageBox.Show("クリップボードにコピーしました！", "内容をコピー");
 		}
 
-		private void button3_Click(object sender, System.EventArgs e)
+		private void button_save_Click(object sender, System.EventArgs e)
 		{
 			SaveFile();
 		}
@@ -162,7 +162,7 @@ namespace tangooboera_
 					false, System.Text.Encoding.GetEncoding(932));
 
 				// WriteLine adds one line break after the text.
-				sw.WriteLine(textBox1.Text);
+				sw.WriteLine(textBox_seiseki.Text);
 
 				sw.Close();
 			}

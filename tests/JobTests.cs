@@ -357,8 +357,8 @@ namespace tangooboera_.Tests
 			TrainWindow w = Start(out table);
 			w.Menu.MenuItems[1].MenuItems[1].PerformClick();
 			Seiseki s = (Seiseki)Shown(typeof(Seiseki));
-			Assert.Equal("実装中です。", s.Controls["textBox1"].Text);
-			((Button)s.Controls["button1"]).PerformClick();
+			Assert.Equal("実装中です。", s.Controls["textBox_seiseki"].Text);
+			((Button)s.Controls["button_close"]).PerformClick();
 			Assert.True(TestUtil.Pump(delegate { return !s.Visible; }));
 			Assert.False(s.IsDisposed);
 			w.Menu.MenuItems[1].MenuItems[1].PerformClick();
