@@ -958,7 +958,7 @@ namespace tangooboera_
 			int row, column;
 			int count;
 
-			public Hilighter( SourceGrid2.Grid grid, int row, int column, SourceGrid2.VisualModels.Common header )
+			public Hilighter( SourceGrid2.Grid grid, int row, int column, SourceGrid2.VisualModels.Common number )
 			{
 				this.grid = grid;
 				this.row = row;
@@ -966,13 +966,13 @@ namespace tangooboera_
 				count = 0;
 				timer = new Timer();
 				timer.Interval = 300;
-				vm_prev = header;
-				vm_hilight1 = (SourceGrid2.VisualModels.Common)header.Clone();
+				vm_prev = number;
+				vm_hilight1 = (SourceGrid2.VisualModels.Common)number.Clone();
 				vm_hilight1.BackColor = Color.Black;
 				vm_hilight1.ForeColor = Color.White;
 				vm_hilight1.TextAlignment = SourceLibrary.Drawing.ContentAlignment.MiddleRight;
 				vm_hilight1.Border = new SourceGrid2.RectangleBorder(new SourceGrid2.Border(Color.Black, 1), new SourceGrid2.Border(Color.Black, 1), new SourceGrid2.Border(Color.Black, 1), new SourceGrid2.Border(Color.Black, 1));
-				vm_hilight2 = (SourceGrid2.VisualModels.Common)header.Clone();
+				vm_hilight2 = (SourceGrid2.VisualModels.Common)number.Clone();
 				vm_hilight2.BackColor = Color.White;
 				vm_hilight2.ForeColor = Color.Black;
 				vm_hilight2.TextAlignment = SourceLibrary.Drawing.ContentAlignment.MiddleRight;
